@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace WpfSimpleLifeSimulation
+{
+    public partial class App : Application
+    {
+    }
+}
