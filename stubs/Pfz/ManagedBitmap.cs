@@ -20,6 +20,9 @@ namespace Pfz.Drawing
 		public int Height { get; }
 		public T[] PixelArray { get; }
 
+		// The locked bytes of the last copy, kept so that a copy on every tick allocates nothing.
+		private byte[] fBytes = new byte[0];
+
 		public T this[int x, int y]
 		{
 			get { return PixelArray[y * Width + x]; }
@@ -53,7 +56,11 @@ namespace Pfz.Drawing
 			BitmapData data = bitmap.LockBits(new Rectangle(0, 0, Width, Height), mode, PixelFormat.Format24bppRgb);
 			try
 			{
-				byte[] bytes = new byte[data.Stride * Height];
+				if (fBytes.Length != data.Stride * Height)
+				{
+					fBytes = new byte[data.Stride * Height];
+				}
+				byte[] bytes = fBytes;
 				if (mode == ImageLockMode.ReadOnly)
 				{
 					Marshal.Copy(data.Scan0, bytes, 0, bytes.Length);
