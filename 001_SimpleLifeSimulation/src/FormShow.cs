@@ -448,7 +448,9 @@ namespace SimpleLifeSimulation
 				Bitmap b = null;
 				try
 				{
-					b = (Bitmap) Image.FromFile(openFileDialog.FileName);
+					// Read through memory, because a picture kept from Image.FromFile holds its file
+					// locked for as long as it is the canvas.
+					b = (Bitmap) Image.FromStream(new System.IO.MemoryStream(System.IO.File.ReadAllBytes(openFileDialog.FileName)));
 					// A matching 24-bit picture is swapped in as the canvas and the old canvas is
 					// disposed by the finally; otherwise the picture is drawn onto the existing
 					// canvas.

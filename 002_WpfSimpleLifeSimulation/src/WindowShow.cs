@@ -491,6 +491,8 @@ namespace WpfSimpleLifeSimulation
 
                                   return life;
                               });
+                        if (bitmap != image)
+                            bitmap.Dispose();
                     }
                 }
                 catch(Exception exception)
