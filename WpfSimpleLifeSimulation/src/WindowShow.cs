@@ -52,7 +52,6 @@ namespace WpfSimpleLifeSimulation
             System.Diagnostics.Process.GetCurrentProcess().PriorityClass =
                 System.Diagnostics.ProcessPriorityClass.Idle;
 
-            InitializeComponent();
             PixelMatrix = new ManagedBitmap<Life>(ImageWidth, ImageHeight);
             fPixelArray = new ManagedBitmap<Rgb24>(ImageWidth, ImageHeight);
             List = new Life[480_000];
@@ -233,10 +232,9 @@ namespace WpfSimpleLifeSimulation
 
                 otherLife = new Life();
 
-                Life[] list = List;
                 // List has 480000 slots, one per pixel, which is the slider maximum. Each new dot
                 // takes an empty pixel, so the append cannot exceed the array.
-                list[ActiveCount] = otherLife;
+                List[ActiveCount] = otherLife;
                 ActiveCount++;
 
                 p_Reproduce(life, otherLife);
@@ -384,7 +382,7 @@ namespace WpfSimpleLifeSimulation
                     (
                         fIsDown
                         &&
-                        Math.Sqrt((double)((life.X - fX)*(life.X - fX) + (life.Y - fY)*(life.Y - fY))) < 50.0
+                        Math.Sqrt((life.X - fX)*(life.X - fX) + (life.Y - fY)*(life.Y - fY)) < 50.0
                     );
 
                 if (remove)
