@@ -253,10 +253,6 @@ namespace SimpleLifeSimulation
 			if (fEatEnemy)
 			{
 				life.Health += power;
-			}
-
-			if (fEatEnemy)
-			{
 				if (otherLife.Strength > life.Strength)
 				{
 					life.Strength = otherLife.Strength;
