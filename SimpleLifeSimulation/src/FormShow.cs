@@ -64,9 +64,8 @@ namespace SimpleLifeSimulation
 
 			fSystemBitmap = new Bitmap(Width, Height, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
 			PixelMatrix = new ManagedBitmap<Life>(Width, Height);
-			// 480000 is Width * Height, so the list can hold one dot per pixel; ActiveCount must
-			// never exceed it.
-			List = new Life[480000];
+			// The list can hold one dot per pixel; ActiveCount must never exceed it.
+			List = new Life[Width * Height];
 
 			i_Initialize();
 			p_Render();

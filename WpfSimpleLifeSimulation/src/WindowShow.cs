@@ -54,7 +54,7 @@ namespace WpfSimpleLifeSimulation
 
             PixelMatrix = new ManagedBitmap<Life>(ImageWidth, ImageHeight);
             fPixelArray = new ManagedBitmap<Rgb24>(ImageWidth, ImageHeight);
-            List = new Life[480_000];
+            List = new Life[ImageWidth * ImageHeight];
             i_Initialize();
             p_Render();
 
