@@ -152,14 +152,14 @@ namespace SimpleLifeSimulation
 
 		private void p_Move(Life life)
 		{
-			int maximumAge = 0;
+			int minimumAge = 0;
 			if (fMustAgeToReproduce)
 			{
 				// The wait grows with total traits; e.g. traits 100+100+100 give 300/50+5 = 11
 				// ticks. When the option is off the limit is 0, so Age never grows here.
-				maximumAge = (life.Strength + life.Speed + life.Resistence) / 50 + 5;
+				minimumAge = (life.Strength + life.Speed + life.Resistence) / 50 + 5;
 			}
-			if (life.Age < maximumAge)
+			if (life.Age < minimumAge)
 			{
 				life.Age++;
 			}
@@ -191,7 +191,7 @@ namespace SimpleLifeSimulation
 			Life otherLife = PixelMatrix[x, y];
 			if (otherLife == null)
 			{
-				if (life.Age < maximumAge)
+				if (life.Age < minimumAge)
 				{
 					return;
 				}
@@ -266,7 +266,7 @@ namespace SimpleLifeSimulation
 				}
 			}
 
-			if (life.Age >= maximumAge)
+			if (life.Age >= minimumAge)
 			{
 				// A kill with a parent old enough reuses the dead object as the child in place, so
 				// it stays in List and PixelMatrix instead of being removed.

@@ -149,7 +149,7 @@ namespace WpfSimpleLifeSimulation
             Rgb24[] colorPixels = fPixelArray.PixelArray;
             
 
-            for (int i = colorPixels.Length, index = 0; index < i; index++)
+            for (int count = colorPixels.Length, index = 0; index < count; index++)
             {
                 Life life = pixels[index];
                 if (life == null)
@@ -169,15 +169,15 @@ namespace WpfSimpleLifeSimulation
 
         private void p_Move(Life life)
         {
-            int minimunAge = 0;
+            int minimumAge = 0;
             if (fMustAgeToReproduce)
             {
                 // With traits 100, 100 and 100 the minimum age is 300 / 50 + 5 = 11 ticks. Age
                 // only counts up until it reaches this value.
-                minimunAge = (life.Strength + life.Speed + life.Resistence) / 50 + 5;
+                minimumAge = (life.Strength + life.Speed + life.Resistence) / 50 + 5;
             }
 
-            if (life.Age < minimunAge)
+            if (life.Age < minimumAge)
             {
                 life.Age++;
             }
@@ -212,7 +212,7 @@ namespace WpfSimpleLifeSimulation
             {
                 // spawn
 
-                if (life.Age < minimunAge)
+                if (life.Age < minimumAge)
                     return;
 
                 // When the population is full, an empty target is only moved into, and only if
@@ -284,7 +284,7 @@ namespace WpfSimpleLifeSimulation
             // The defeated dot is not removed here. Its object is reused as the child, which
             // restores its health. So a kill converts the loser in place and its list slot and
             // pixel stay the same.
-            if (life.Age >= minimunAge)
+            if (life.Age >= minimumAge)
             {
                 p_Reproduce(life, otherLife);
             }
